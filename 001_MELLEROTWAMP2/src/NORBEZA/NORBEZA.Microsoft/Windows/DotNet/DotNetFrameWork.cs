@@ -1,0 +1,14 @@
+using Microsoft.Win32;
+
+namespace NORBEZA.Microsoft.Windows.DotNet
+{
+    public class DotNetFramework
+    {
+        private string BASE_PATH = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4";
+
+        public DotNetFramework()
+        {
+            var registryHelper = new WinRegistryHelper(BASE_PATH);
+        }
+    }
+}
