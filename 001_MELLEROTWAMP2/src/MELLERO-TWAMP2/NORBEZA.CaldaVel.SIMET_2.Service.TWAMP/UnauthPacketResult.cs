@@ -129,7 +129,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             secondToInt = BitConverter.ToUInt32(secondIntPart, 0);
             secondToInt = (uint)(secondToInt * (1.0e+9 / 4.2949672960000000e+9)); //fraction of second to nanoseconds (10^9 / 2^32)
 
-            long elapsedTime = (firstToInt * 1000 * 1000 * 1000 + secondToInt); //ns convert
+            ulong elapsedTime = (firstToInt * 1000ul * 1000ul * 1000ul + secondToInt); //ns convert
             return (ulong)elapsedTime;
         }
 

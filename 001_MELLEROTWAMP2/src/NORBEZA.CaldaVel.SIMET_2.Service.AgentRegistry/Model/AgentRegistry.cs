@@ -60,7 +60,9 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.AgentRegistry.Model
         public string engine_name;
         public string engine_version;
         public string agent_family;
+        [JsonProperty("agent_environment_name")]
         public string agent_enviroment_name;
+        [JsonProperty("agent_environment_version")]
         public string agent_enviroment_version;
         public bool waiting_for_pairing;
 

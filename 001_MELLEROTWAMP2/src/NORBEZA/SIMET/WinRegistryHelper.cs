@@ -42,7 +42,7 @@ namespace NORBEZA
         /// </summary>
         public WinRegistryHelper(String RegKeyPath)
         {
-            this.BaseKey = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, RegistryView.Registry64);
+            this.BaseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             this.KeyPath = RegKeyPath;
         }
         /// <summary>

@@ -293,7 +293,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
 
                                 //NTP reference to clock start-time (required for Google-originated test)
-                                UInt64 startTimestampUtcMS = (UInt64)DateTime.UtcNow.Ticks;
+                                UInt64 startTimestampUtcMS = (UInt64)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                                 UInt64 startTimestampNtp = startTimestampUtcMS + 2208988800000;
 
                                 UInt64 NextPacket;

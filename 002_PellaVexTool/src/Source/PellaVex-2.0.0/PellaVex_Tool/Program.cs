@@ -7,6 +7,7 @@ using PellaVex.Diagnostic_Tools.NIC.br.Services;
 using System.Net.Sockets;
 using System.Net;
 using PellaVex.Diagnostic_Tools.Internetworking;
+using NORBEZA.Networking;
 
 namespace PellaVex
 {
@@ -22,8 +23,8 @@ namespace PellaVex
             Boolean IsTLSv12 = false;
             var testedHosts = new Dictionary<int, string>();
             
-            NICIPv4 = "200.160.4.53";
-            NICIPv6 = "2001:12ff:0:4::53";
+            NICIPv4 = Environment.GetEnvironmentVariable("NICIPv4") ?? "200.160.4.53";
+            NICIPv6 = Environment.GetEnvironmentVariable("NICIPv6") ?? "2001:12ff:0:4::53";
 
             Console.Title = "NORBEZA para SIMET 2";
             Console.ForegroundColor = ConsoleColor.White;
@@ -90,7 +91,7 @@ namespace PellaVex
             Console.ForegroundColor = ConsoleColor.Yellow;
             Console.Write("DNS IPv4: ");
             
-            DomainNameResolutionController domainNameResolutionController  = new DomainNameResolutionController();
+            DomainNameResolution domainNameResolutionController  = new DomainNameResolution();
 
             try
             {

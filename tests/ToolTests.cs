@@ -1,0 +1,193 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using Microsoft.Win32;
+using NORBEZA.CaldaVel.SIMET_2.Service.ServiceList.Model;
+using NORBEZA.Networking;
+using PellaVex.Diagnostic_Tools.Internetworking;
+using PellaVex.Diagnostic_Tools.Microsoft.Windows;
+using PellaVex.Diagnostic_Tools.NIC.br.Services;
+using Xunit;
+
+namespace SIMET2.Tests
+{
+    //Jobs 1-9: the PellaVex tool against the stand-ins that stubs/start runs
+    public class ToolTests
+    {
+        const string TLS12_CLIENT_PATH = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
+
+        [Fact]
+        public void AdminCheckAnswersForRoot()
+        {
+            Assert.Equal(Environment.UserName == "root", new WindowsUserPermission().IsAdmin());
+        }
+
+        [Fact]
+        public void TLSv12IsOffWhileTheSchannelKeyDisablesIt()
+        {
+            Assert.True(new TLS().isTLSv2());
+            Action restore = TestHelpers.CreateKey(TLS12_CLIENT_PATH, out RegistryKey key);
+            try
+            {
+                key.SetValue("Enabled", 1, RegistryValueKind.DWord);
+                Assert.True(new TLS().isTLSv2());
+                key.SetValue("DisabledByDefault", 1, RegistryValueKind.DWord);
+                Assert.False(new TLS().isTLSv2());
+            }
+            finally
+            {
+                restore();
+            }
+        }
+
+        [Fact]
+        public void ReverseNameResolutionOfThisMachine()
+        {
+            DomainNameResolution resolution = new DomainNameResolution();
+            Assert.True(resolution.DoCheckIPToHostNameResolution(IPAddress.Parse("127.0.0.1")));
+            Assert.True(resolution.DoCheckIPToHostNameResolution(IPAddress.Parse("::1")));
+        }
+
+        [Fact]
+        public void PingOfTheSimetApiHost()
+        {
+            Assert.True(new PingHost("api.simet.nic.br", false).GetTestResult());
+        }
+
+        [Fact]
+        public void ServiceListIsFetchedAndEveryServiceReached()
+        {
+            SIMET2ServiceList serviceList = null;
+            string output = TestHelpers.Output(() => serviceList = new SIMET2ServiceList(0));
+
+            Assert.Equal("Service List: OK", output.Trim());
+            var diagnosis = serviceList.serviceListDiagnosis;
+            Assert.True(diagnosis.CheckAgentRegistry());
+            Assert.True(diagnosis.CheckServerMonitor());
+            Assert.True(diagnosis.CheckCollector());
+            Assert.True(diagnosis.CheckTCPBWPeer());
+            Assert.True(diagnosis.CheckTCPBWUpload());
+            Assert.True(diagnosis.CheckTCPBWDownload());
+            Assert.True(diagnosis.CheckTWAMPPeer());
+            Assert.Equal(862, diagnosis.ServiceListController.GetTWAMP()[0].Ports[0]);
+        }
+
+        [Fact]
+        public void PortScannerSaysOkForOpenPortsAndErroForAClosedOne()
+        {
+            IList errors = new List<string>();
+            PortScanner scanner = new PortScanner(IPAddress.Loopback, new List<ushort> { 80, 443 }, false, errors);
+            Assert.Equal(" 80 | [IPv4] | [TCP] :OK\n 443 | [IPv4] | [TCP] :OK\n", TestHelpers.Output(scanner.PortScan));
+            Assert.True(scanner.GetSucceed());
+
+            scanner.SetPortScanner(IPAddress.IPv6Loopback, new List<ushort> { 862, 9 }, true, errors);
+            Assert.Equal(" 862 | [IPv6] | [TCP] :OK\n 9 | [IPv6] | [TCP] :Erro\n", TestHelpers.Output(scanner.PortScan));
+            Assert.False(scanner.GetSucceed());
+        }
+
+        [Fact]
+        public void TWAMPSessionOverIPv6OrAnExceptionWithNoServer()
+        {
+            ServiceListItem twamp = new ServiceListItem { HostName = "api.measurement.example", Ports = new List<int> { 862 } };
+            SIMET2TWAMP session = new SIMET2TWAMP(twamp, 6);
+            Assert.Single(session.TWAMPController.PeerUDPPorts);
+            Assert.NotEqual(0, session.TWAMPController.PeerUDPPorts[0]);
+
+            twamp.Ports[0] = 9;
+            Assert.ThrowsAny<Exception>(() => new SIMET2TWAMP(twamp, 4));
+        }
+
+        [Fact]
+        public void WindowsUpdatePrintsHistoryAndCountsPendingUpdates()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "installed;2026-11-12;Atualização KB5046617\npending;;Atualização KB5048685\n");
+                Environment.SetEnvironmentVariable("WINDOWS_UPDATE_FILE", file);
+                WindowsUpdate windowsUpdate = new WindowsUpdate(120);
+                Assert.Equal(-1, windowsUpdate.UpToDate);
+                Assert.Equal("12/11/2026 | Atualização KB5046617\n", TestHelpers.Output(() => windowsUpdate.UpdateHistory(false)));
+                windowsUpdate.CheckIsOSUpdated();
+                Assert.Equal(1, windowsUpdate.UpToDate);
+
+                File.WriteAllText(file, "installed;2026-11-12;Atualização KB5046617\n");
+                windowsUpdate.CheckIsOSUpdated();
+                Assert.Equal(0, windowsUpdate.UpToDate);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WINDOWS_UPDATE_FILE", null);
+                File.Delete(file);
+            }
+        }
+
+        static int RunTool(string updates, out string output)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, updates);
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PellaVex_Tool.exe") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["NICIPv4"] = "127.0.0.1";
+            start.EnvironmentVariables["NICIPv6"] = "::1";
+            start.EnvironmentVariables["WINDOWS_UPDATE_FILE"] = file;
+            using (Process tool = Process.Start(start))
+            {
+                tool.StandardInput.Close();
+                output = tool.StandardOutput.ReadToEnd();
+                tool.WaitForExit();
+                File.Delete(file);
+                return tool.ExitCode;
+            }
+        }
+
+        [Fact]
+        public void ToolRunsEveryCheckAndEndsWithTheSuccessBanner()
+        {
+            string output;
+            Assert.Equal(0, RunTool("installed;2026-11-12;Atualização KB5046617\n", out output));
+
+            foreach (string line in new[] { "Admin: OK", "TLS v1.2: OK", "DNS IPv4: OK", "DNS IPv6: OK", "Ping: OK", "Service List: OK",
+                "Agent Register: OK", "Peer TWAMP: OK", " 862 | [IPv4] | [TCP] :OK", " 862 | [IPv6] | [TCP] :OK",
+                "| [IPv6] | [UDP] :OK", "12/11/2026 | Atualização KB5046617", "Atualizações do Windows: OK", "Parabéns, o teste foi bem sucedido." })
+            {
+                Assert.Contains(line, output);
+            }
+            Assert.DoesNotContain("Erro", output);
+        }
+
+        [Fact]
+        public void ToolWithoutTLSv12AndWithPendingUpdatesEndsWithTheTroubleshooter()
+        {
+            Action restore = TestHelpers.CreateKey(TLS12_CLIENT_PATH, out RegistryKey key);
+            string output;
+            int exitCode;
+            try
+            {
+                key.SetValue("Enabled", 0, RegistryValueKind.DWord);
+                key.Flush();
+                exitCode = RunTool("pending;;Atualização KB5048685\n", out output);
+            }
+            finally
+            {
+                restore();
+            }
+
+            Assert.Equal(255, exitCode);
+            Assert.Contains("TLS v1.2: Erro", output);
+            Assert.DoesNotContain("Ping:", output);
+            Assert.Contains("Atualizações do Windows: Erro", output);
+            string troubleshooter = output.Substring(output.IndexOf("Solulções de problemas"));
+            Assert.Contains("TLS precisa estar utilizando versão 1.2", troubleshooter);
+            Assert.Contains("para que atualize o Windows", troubleshooter);
+            Assert.DoesNotContain("Parabéns", output);
+        }
+    }
+}
