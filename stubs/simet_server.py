@@ -39,7 +39,7 @@ class Handler(BaseHTTPRequestHandler):
 
     def body(self):
         length = int(self.headers.get("Content-Length") or 0)
-        return json.loads(self.rfile.read(length) or b"{}") if length else {}
+        return json.loads(self.rfile.read(length)) if length else {}
 
     def agent_of_token(self):
         token = (self.headers.get("Authorization") or "").replace("Bearer ", "", 1)

@@ -64,8 +64,8 @@ namespace Example
                 UnauthPacketResult result = new UnauthPacketResult(TWAMPController.TwampPackageList[i]);
                 result.FromBytes();
                 ulong received = TWAMPController.ReceiveTimestampsList[i];
-                Console.WriteLine("#{0} enviado {1:HH:mm:ss.fff} refletido {2:HH:mm:ss.fff} recebido {3:HH:mm:ss.fff} ({4:dd/MM/yyyy}) RTT {5:0.000} ms",
-                    result.SenderSeqNumber, ToDate(result.SenderTime), ToDate(result.RecvTime), ToDate(received), ToDate(received),
+                Console.WriteLine("#{0} enviado {1:HH:mm:ss.fff} refletido {2:HH:mm:ss.fff} recebido {3:HH:mm:ss.fff} ({3:dd/MM/yyyy}) RTT {4:0.000} ms",
+                    result.SenderSeqNumber, ToDate(result.SenderTime), ToDate(result.RecvTime), ToDate(received),
                     (received - result.SenderTime) / 1e6);
             }
         }
