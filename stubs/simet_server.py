@@ -2,7 +2,8 @@
 """STAND-IN for NIC.br's SIMET services, run on this machine (127.0.0.1).
 
 HTTPS on 443 (certificate and key given as arguments) and plain HTTP on 80, both serving:
-  GET /service-list/services               the service list: services.json beside this file
+  GET /service-list/services               the service list: services.json beside this file, or
+                                           run/services.json while that file is there (a test's list)
   the agent registry API under the base path of services.json (agent-registry/):
   POST v2/agents                           registers an agent (new agent_id and agent_token)
   GET|PUT v2/agents/{id}                   returns / updates it
@@ -53,7 +54,8 @@ class Handler(BaseHTTPRequestHandler):
     def handle_any(self):
         path, _, query = self.path.partition("?")
         if path == "/service-list/services" and self.command == "GET":
-            with open(os.path.join(HERE, "services.json"), "rb") as f:
+            listed = os.path.join(HERE, "run", "services.json")
+            with open(listed if os.path.exists(listed) else os.path.join(HERE, "services.json"), "rb") as f:
                 return self.reply(200, json.load(f))
         if not path.startswith(BASE):
             return self.reply(404)

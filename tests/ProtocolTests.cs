@@ -61,5 +61,35 @@ namespace SIMET2.Tests
             Assert.Equal(7u, result.SeqNumber);
             Assert.InRange((long)result.Time - (long)(nowMs * 1000000 + 1500000), -1, 1);
         }
+
+        [Fact]
+        public void ReflectedPacketIs128BytesWithTheSenderFieldsAtOffset24AndTodaysTimestamp()
+        {
+            UnauthReflectedPacket sent = new UnauthReflectedPacket();
+            sent.SetSeqNumber(7);
+            sent.SetTime((ulong)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 2208988800000, 0);
+            byte[] reflected = new byte[128];
+            Array.Copy(sent.Time, 0, reflected, 4, 8);
+            Array.Copy(sent.ToBytes(), 0, reflected, 24, 14);
+
+            UnauthPacket packet = new UnauthPacket();
+            packet.FromBytes(reflected);
+            Assert.Equal(sent.SeqNumber, packet.SenderSeqNumber);
+            Assert.Equal(sent.Time, packet.SenderTime);
+            Assert.Equal(reflected, packet.ToBytes());
+            Assert.InRange(packet.getTimestamp(), DateTime.UtcNow.AddSeconds(-2), DateTime.UtcNow);
+        }
+
+        [Fact]
+        public void ServerStartIsThe48BytesOfRfc4656()
+        {
+            TWAMPServerStart serverStart = new TWAMPServerStart();
+            serverStart.Accept[0] = 1;
+            serverStart.StartTime = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+            byte[] bytes = serverStart.ToByteArray();
+            Assert.Equal(48, bytes.Length);
+            Assert.Equal(1, bytes[15]);
+            Assert.Equal(serverStart.StartTime, bytes.Skip(32).Take(8));
+        }
     }
 }

@@ -4,7 +4,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using NORBEZA.CaldaVel.SIMET_2.Service.ServiceList.Model;
 using NORBEZA.Networking;
 using PellaVex.Diagnostic_Tools.Internetworking;
@@ -17,6 +20,7 @@ namespace SIMET2.Tests
     //Jobs 1-9: the PellaVex tool against the stand-ins that stubs/start runs
     public class ToolTests
     {
+        static readonly string STUBS = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs");
         const string TLS12_CLIENT_PATH = @"SYSTEM\CurrentControlSet\Control\SecurityProviders\SCHANNEL\Protocols\TLS 1.2\Client";
 
         [Fact]
@@ -98,6 +102,18 @@ namespace SIMET2.Tests
 
             twamp.Ports[0] = 9;
             Assert.ThrowsAny<Exception>(() => new SIMET2TWAMP(twamp, 4));
+
+            //A peer that accepts the session on a UDP port that nothing listens on: no packet comes back,
+            //and the session leaves no socket open
+            int open = Directory.GetFiles("/proc/self/fd").Length;
+            TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            Task control = Task.Run(() => TestHelpers.AcceptTWAMPSessionWithoutReflector(peer));
+            twamp.Ports[0] = ((IPEndPoint)peer.LocalEndpoint).Port;
+            Assert.Equal("No response", Assert.ThrowsAny<Exception>(() => new SIMET2TWAMP(twamp, 4)).Message);
+            Assert.True(control.Wait(TimeSpan.FromSeconds(5)), "the control connection was left open");
+            peer.Server.Close();
+            Assert.InRange(Directory.GetFiles("/proc/self/fd").Length, 0, open);
         }
 
         [Fact]
@@ -125,10 +141,16 @@ namespace SIMET2.Tests
             }
         }
 
-        static int RunTool(string updates, out string output)
+        static int RunTool(string updates, out string output, string services = null)
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, updates);
+            //The SIMET stand-in serves this list in place of its own while the file is there
+            string listed = Path.Combine(STUBS, "run", "services.json");
+            if (services != null)
+            {
+                File.WriteAllText(listed, services);
+            }
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PellaVex_Tool.exe") + "\"")
             {
                 UseShellExecute = false,
@@ -144,6 +166,7 @@ namespace SIMET2.Tests
                 output = tool.StandardOutput.ReadToEnd();
                 tool.WaitForExit();
                 File.Delete(file);
+                File.Delete(listed);
                 return tool.ExitCode;
             }
         }
@@ -187,6 +210,35 @@ namespace SIMET2.Tests
             string troubleshooter = output.Substring(output.IndexOf("Solulções de problemas"));
             Assert.Contains("TLS precisa estar utilizando versão 1.2", troubleshooter);
             Assert.Contains("para que atualize o Windows", troubleshooter);
+            Assert.DoesNotContain("Parabéns", output);
+        }
+
+        [Fact]
+        public void ToolWithAnEmptyServiceListNoAgentRegistryOrNoReflectorEndsWithTheTroubleshooter()
+        {
+            string output;
+            Assert.Equal(255, RunTool("", out output, "[]"));
+            Assert.Contains("Service List: Erro", output);
+            Assert.Contains("Não foi possível concluir os testes dos serviços do SIMET 2.", output.Substring(output.IndexOf("Solulções de problemas")));
+
+            //The agent registry disabled in the service list, and a TWAMP peer whose reflector port is closed:
+            //the other services are still tested, and the lost test packets end in an error, not in a crash
+            TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            Task.Run(() => TestHelpers.AcceptTWAMPSessionWithoutReflector(peer));
+            int port = ((IPEndPoint)peer.LocalEndpoint).Port;
+            JArray services = JArray.Parse(File.ReadAllText(Path.Combine(STUBS, "services.json")));
+            services[0]["agent_registry"] = new JArray();
+            services[0]["twamp"][0]["ports"] = new JArray(port);
+            Assert.Equal(255, RunTool("", out output, services.ToString()));
+            peer.Server.Close();
+            Assert.Contains("Agent Register: Erro", output);
+            Assert.Contains("Porta(s) TCP do TWAMP: \n 80 | [IPv4] | [TCP] :OK", output);
+            Assert.Contains(" " + port + " | [IPv4] | [TCP] :Erro", output);
+            string troubleshooter = output.Substring(output.IndexOf("Solulções de problemas"));
+            Assert.Contains("O serviço Agent Register não consta no Service List.", troubleshooter);
+            Assert.Contains("para acessar o Agent Register.", troubleshooter);
+            Assert.Contains("para acessar o TWAMP.", troubleshooter);
             Assert.DoesNotContain("Parabéns", output);
         }
     }

@@ -15,9 +15,10 @@ namespace NORBEZA.Networking
 
         public void PingHostGo(string ip_address, bool verbose)
         {
+            Ping pingSender = null;
             try
             {
-                var pingSender = new Ping();
+                pingSender = new Ping();
 
                 var options = new PingOptions
                 {
@@ -53,6 +54,10 @@ namespace NORBEZA.Networking
             catch
             {
                 _Result = false;
+            }
+            finally
+            {
+                pingSender?.Dispose();
             }
         }
 

@@ -12,7 +12,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
         public byte[] MBZ1 = new byte[2];
         public byte[] RecvTime = new byte[8];
 
-        public byte[] SenderSeqNumber = new byte[8];
+        public byte[] SenderSeqNumber = new byte[4];
         public byte[] SenderTime = new byte[8];
         public byte[] SenderErrorEstimate = new byte[2];
         public byte[] MBZ2 = new byte[2];
@@ -163,7 +163,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
             //secondTime convert do timespan -> timespan to datetime.
             elapsedTime = TimeSpan.FromMilliseconds(
-                (firstToInt * 1000ul * 1000ul * 1000ul + secondToInt - 2208988800000ul) / (1000ul)
+                ((firstToInt - 2208988800ul) * 1000ul * 1000ul * 1000ul + secondToInt) / (1000ul * 1000ul)
             );
 
             return new DateTime(1970, 1, 1) + elapsedTime;

@@ -89,7 +89,9 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             }
 
             Array.Reverse(seqNumber);
+            Array.Reverse(errorEstimate);
             Array.Reverse(senderSequenceNumber);
+            Array.Reverse(senderErrorEstimate);
 
             this.SeqNumber = BitConverter.ToUInt32(seqNumber, 0);
             this.Time = TimestampToMicroSeconds(timestamp);

@@ -84,9 +84,10 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
 
                 SimetServerList = JsonConvert.DeserializeObject<List<SimetServer>>(SimetServerData);
             }
-            catch (WebException)
+            catch (WebException ex)
             {
                 Console.ForegroundColor = ConsoleColor.Red;
+                Console.WriteLine(ex.Message);
             }
 
             return SimetServerList;

@@ -130,16 +130,18 @@ namespace NORBEZA
                     {
                         Annotations = RegPathKey.GetValue("ANNOTATIONS").ToString();
                     }
+
+                    RegPathKey.Close();
                 }
                 else
                 {
                     Console.WriteLine("Não encontrado");
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 Console.WriteLine("Erro A");
-                throw new System.Exception("LoadWinRegistry_Error");
+                throw new System.Exception("LoadWinRegistry_Error", ex);
             }
         }
         /// <summary>
@@ -221,6 +223,8 @@ namespace NORBEZA
                     {
                         RegPathKey.SetValue("ANNOTATIONS", this.Annotations);
                     }
+
+                    RegPathKey.Close();
                 }
                 else
                 {
@@ -231,7 +235,7 @@ namespace NORBEZA
             {
                 Console.WriteLine("[Erro] Erro: Não foi possível salvar os dados no registro do Windows.");
                 Console.WriteLine(ex.Message);
-                throw new System.Exception("SaveWinRegistry_Error");
+                throw new System.Exception("SaveWinRegistry_Error", ex);
             }
         }
     }

@@ -54,7 +54,15 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
             StateObject state = (StateObject)result.AsyncState;
             UInt64 receiveTimestampInTicks = 0;
-            if (state.WorkSocket.EndReceive(result) > 0)
+            Int32 received = 0;
+            try
+            {
+                received = state.WorkSocket.EndReceive(result);
+            }
+            //A receive that fails (peer port unreachable) or is cancelled (socket closed) is a lost packet
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+            if (received > 0)
             {
                 UInt64 localNow = state.NowInMilliseconds * 1000 * 1000;
                 TimeSpan currentReceiveTime = state.MonotonicClockStopwatcher.Elapsed;
@@ -147,9 +155,13 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
             try
             {
-                m_Socket.Connect(new IPEndPoint(ip, Int16.Parse(Params.Port)));
+                m_Socket.Connect(new IPEndPoint(ip, UInt16.Parse(Params.Port)));
             }
-            catch { }
+            catch
+            {
+                m_Socket.Close();
+                throw;
+            }
 
             try
             {
@@ -347,9 +359,13 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
                             clientStopwatcher = null;
                         }
                     }
+                    m_testSocket.Close();
                 }
             }
-            catch { }
+            finally
+            {
+                m_Socket.Close();
+            }
 
             if (TwampPackageList.Count < 1)
             {

@@ -421,7 +421,7 @@ namespace PellaVex
                             ErrosList.Add("TWAMPIP6TCPTestFailed");
                         }
                     }
-                    foreach (ushort porta in twampClient.TWAMPController.PeerUDPPorts )
+                    foreach (ushort porta in (twampClient != null) ? twampClient.TWAMPController.PeerUDPPorts : new List<ushort>())
                     {
                         if (IP4_TCP_Port)
                         {
@@ -456,8 +456,11 @@ namespace PellaVex
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.WriteLine("Erro: " + ex.Message);
+                    ErrosList.Add("SIMET2SERVICES");
                 }
             }
 
@@ -571,9 +574,17 @@ namespace PellaVex
                         Console.WriteLine("Certifique-se que tem rota para os hosts '" + NICIPv4 + "' e '" + NICIPv6 + "'.");
                         break;
 
+                    case "SIMET2SERVICES":
+                        Console.WriteLine("-----------------------------");
+                        Console.WriteLine("Não foi possível concluir os testes dos serviços do SIMET 2. Certifique-se que o Service List está acessível e completo.");
+                        break;
+
                     case "PINGAGENTREGISTER":
                         Console.WriteLine("-----------------------------");
-                        Console.WriteLine("Certifique-se que tem rota para os hosts '" + hosts[0] + "'.");
+                        if (hosts.ContainsKey(0))
+                            Console.WriteLine("Certifique-se que tem rota para os hosts '" + hosts[0] + "'.");
+                        else
+                            Console.WriteLine("O serviço Agent Register não consta no Service List.");
                         break;
 
                     case "PINGCOLLECTOR":
@@ -705,51 +716,51 @@ namespace PellaVex
 
             IPHostEntry iPHostEntry = new IPHostEntry();
             IList<ushort> tcpPorts = new List<ushort>();
-            switch (serviceToTest)
-            {
-                case "Service List":
-                    tcpPorts.Add(80);
-                    tcpPorts.Add(443);
-                    iPHostEntry = Dns.GetHostEntry("api.simet.nic.br");
-                    break;
-
-                case "Agent Register":
-                    tcpPorts.Add(80);
-                    tcpPorts.Add(443);
-                    iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetAgentRegistry()[0].HostName);
-                    break;
-
-                case "Server Monitor":
-                    tcpPorts.Add(80);
-                    tcpPorts.Add(443);
-                    iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetServerMonitor()[0].HostName);
-                    break;
-
-                case "Collector":
-                    tcpPorts.Add(80);
-                    tcpPorts.Add(443);
-                    iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetCollector()[0].HostName);
-                    break;
-
-                case "TCPBW":
-                    tcpPorts.Add(80);
-                    tcpPorts.Add(443);
-                    tcpPorts.Add(862);
-                    iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetTCPBW()[0].HostName);
-                    break;
-
-                case "TWAMP":
-                    tcpPorts.Add(80);
-                    tcpPorts.Add(443);
-                    iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetTWAMP()[0].HostName);
-                    break;
-
-                default:
-                    throw new Exception("Erro: Serviço inválido");
-            }
-
             try
             {
+                switch (serviceToTest)
+                {
+                    case "Service List":
+                        tcpPorts.Add(80);
+                        tcpPorts.Add(443);
+                        iPHostEntry = Dns.GetHostEntry("api.simet.nic.br");
+                        break;
+
+                    case "Agent Register":
+                        tcpPorts.Add(80);
+                        tcpPorts.Add(443);
+                        iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetAgentRegistry()[0].HostName);
+                        break;
+
+                    case "Server Monitor":
+                        tcpPorts.Add(80);
+                        tcpPorts.Add(443);
+                        iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetServerMonitor()[0].HostName);
+                        break;
+
+                    case "Collector":
+                        tcpPorts.Add(80);
+                        tcpPorts.Add(443);
+                        iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetCollector()[0].HostName);
+                        break;
+
+                    case "TCPBW":
+                        tcpPorts.Add(80);
+                        tcpPorts.Add(443);
+                        tcpPorts.Add(862);
+                        iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetTCPBW()[0].HostName);
+                        break;
+
+                    case "TWAMP":
+                        tcpPorts.Add(80);
+                        tcpPorts.Add(443);
+                        iPHostEntry = Dns.GetHostEntry(serviceList.serviceListDiagnosis.ServiceListController.GetTWAMP()[0].HostName);
+                        break;
+
+                    default:
+                        throw new Exception("Erro: Serviço inválido");
+                }
+
                 var ipVersionTested = (iPHostEntry.AddressList[0].AddressFamily == AddressFamily.InterNetworkV6) ? 6 : 4;
                 PortScanner ps = new PortScanner(IPAddress.Parse(iPHostEntry.AddressList[0].ToString()), tcpPorts, (ipVersionTested == 6) ? true : false, errors);
                 ps.PortScan();
@@ -780,7 +791,7 @@ namespace PellaVex
             }
             catch(Exception ex)
             {
-                errors.Add(String.Format("{0}IP{1}TCPTestFailed", serviceToTest, ((iPHostEntry.AddressList[0].AddressFamily == AddressFamily.InterNetworkV6) ? 6 : 4)));
+                errors.Add(String.Format("{0}IP{1}TCPTestFailed", serviceToTest, ((iPHostEntry.AddressList != null && iPHostEntry.AddressList[0].AddressFamily == AddressFamily.InterNetworkV6) ? 6 : 4)));
                 Console.WriteLine(ex.Message);
             }
 

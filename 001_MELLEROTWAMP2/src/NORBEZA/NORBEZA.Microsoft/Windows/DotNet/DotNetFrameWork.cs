@@ -4,7 +4,7 @@ namespace NORBEZA.Microsoft.Windows.DotNet
 {
     public class DotNetFramework
     {
-        private string BASE_PATH = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4";
+        private string BASE_PATH = @"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4";
 
         public DotNetFramework()
         {

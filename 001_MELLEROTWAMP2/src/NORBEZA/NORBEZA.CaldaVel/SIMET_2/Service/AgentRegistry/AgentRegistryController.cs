@@ -112,7 +112,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.AgentRegistry
             {
                 Console.WriteLine(webEx.Message);
                 if (webEx.Response != null)
-                    Console.WriteLine(webEx.Response.ToString());
+                    Console.WriteLine(new StreamReader(webEx.Response.GetResponseStream()).ReadToEnd());
                 Environment.Exit(-111);
             }
 
@@ -213,10 +213,11 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.AgentRegistry
             }
 
             if (httpResponse.StatusCode == HttpStatusCode.NoContent)
-                return
-                    "Warning: StatusCode = " +
-                    ((int) httpResponse.StatusCode).ToString() + "; StatusDescription: " +
-                    httpResponse.StatusDescription + ";";
+                using (httpResponse)
+                    return
+                        "Warning: StatusCode = " +
+                        ((int) httpResponse.StatusCode).ToString() + "; StatusDescription: " +
+                        httpResponse.StatusDescription + ";";
 
             return
                 "Error:  StatusCode = " +

@@ -175,6 +175,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             Byte[] ret = new Byte[MBZBegin.Length
                 + Accept.Length
                 + ServerIV.Length
+                + StartTime.Length
                 + MBZEnd.Length];
 
             for (Int32 i=0; i< ret.Length; ++i)
