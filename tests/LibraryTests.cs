@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SIMET2.Tests
 {
-    //Jobs 10-12: the library as its example joins it, against the stand-ins that stubs/start runs
+    //The library as its example joins it, against the stand-ins that stubs/start runs
     public class LibraryTests
     {
         static ServiceListController ServiceList()

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace SIMET2.Tests
 {
-    //Jobs 1-9: the PellaVex tool against the stand-ins that stubs/start runs
+    //The PellaVex tool against the stand-ins that stubs/start runs
     public class ToolTests
     {
         static readonly string STUBS = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs");
