@@ -1,5 +1,4 @@
 using System;
-using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using NORBEZA.CaldaVel.SIMET_2.Service.ServiceList;
 using NORBEZA.Networking;

@@ -1,8 +1,3 @@
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.ServiceProcess;
-using Microsoft.Win32;
-
 namespace NORBEZA
 {
     public class TimestampHelper
