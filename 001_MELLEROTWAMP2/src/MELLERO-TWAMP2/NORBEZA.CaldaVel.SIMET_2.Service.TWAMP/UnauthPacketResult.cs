@@ -132,7 +132,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             secondToInt = (uint)(secondToInt * (1.0e+9 / 4.2949672960000000e+9)); //fraction of second to nanoseconds (10^9 / 2^32)
 
             ulong elapsedTime = (firstToInt * 1000ul * 1000ul * 1000ul + secondToInt); //ns convert
-            return (ulong)elapsedTime;
+            return elapsedTime;
         }
 
 

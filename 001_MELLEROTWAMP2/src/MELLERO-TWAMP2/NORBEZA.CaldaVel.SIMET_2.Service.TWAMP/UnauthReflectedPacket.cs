@@ -77,11 +77,11 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
             ulong TimestampMicroSecondsRecv = (nowInMicrossec + elapsedMillis);
 
-            uint TimestampSecondsRecv = (uint)((ulong)nowInSeconds + elapsedSecs);
+            uint TimestampSecondsRecv = (uint)(nowInSeconds + elapsedSecs);
 
             uint TimestampNanoSecondsRecv = (uint)(remainderMicroseconds * 1000 + TimestampMicroSecondsRecv* 1000 * 1000);
 
-            uint remainderNanoToInsert = (uint)TimestampNanoSecondsRecv / 1000 / 1000 / 1000; //Nanoseconds to seconds
+            uint remainderNanoToInsert = TimestampNanoSecondsRecv / 1000 / 1000 / 1000; //Nanoseconds to seconds
 
             TimestampSecondsRecv += remainderNanoToInsert; //Fill second with nanoseconds remainder
 
@@ -110,8 +110,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
         public void SetSeqNumber(uint seqNumber)
         {
-            byte[] res = new byte[SeqNumber.Length];
-            res = BitConverter.GetBytes(seqNumber);
+            byte[] res = BitConverter.GetBytes(seqNumber);
             Array.Reverse(res);
             this.SeqNumber = res;
         }

@@ -26,12 +26,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
         {
             if(ServiceListController.GetAgentRegistry().Count > 0)
             {
-                bool responseAgentRegistry;
-
-                PingHost Config = new PingHost(ServiceListController.GetAgentRegistry()[0].HostName, false);
-                responseAgentRegistry = Config.GetTestResult();
-
-                return responseAgentRegistry;
+                return new PingHost(ServiceListController.GetAgentRegistry()[0].HostName, false).GetTestResult();
             }
             return false;
         }
@@ -40,12 +35,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
         {
             if (ServiceListController.GetServerMonitor().Count > 0)
             {
-                bool responseServerMonitor;
-
-                PingHost Config = new PingHost(ServiceListController.GetServerMonitor()[0].HostName, false);
-                responseServerMonitor = Config.GetTestResult();
-
-                return responseServerMonitor;
+                return new PingHost(ServiceListController.GetServerMonitor()[0].HostName, false).GetTestResult();
             }
             return false;
         }
@@ -54,12 +44,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
         {
             if (ServiceListController.GetCollector().Count > 0)
             {
-                bool responseCollector;
-
-                PingHost Config = new PingHost(ServiceListController.GetCollector()[0].HostName, false);
-                responseCollector = Config.GetTestResult();
-
-                return responseCollector;
+                return new PingHost(ServiceListController.GetCollector()[0].HostName, false).GetTestResult();
             }
             return false;
         }
@@ -68,12 +53,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
         {
             if (ServiceListController.GetTCPBW().Count > 0)
             {
-                bool responseTCPBW;
-
-                PingHost Config = new PingHost(ServiceListController.GetTCPBW()[0].HostName, false);
-                responseTCPBW = Config.GetTestResult();
-
-                return responseTCPBW;
+                return new PingHost(ServiceListController.GetTCPBW()[0].HostName, false).GetTestResult();
             }
             return false;
         }
@@ -82,12 +62,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
         {
             if (ServiceListController.GetTcpUploadMeasure().Count > 0)
             {
-                bool responseTcpUploadMeasure;
-
-                PingHost Config = new PingHost(ServiceListController.GetTcpUploadMeasure()[0].HostName, false);
-                responseTcpUploadMeasure = Config.GetTestResult();
-
-                return responseTcpUploadMeasure;
+                return new PingHost(ServiceListController.GetTcpUploadMeasure()[0].HostName, false).GetTestResult();
             }
             return false;
         }
@@ -97,12 +72,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
         {
             if (ServiceListController.GetTcpDownloadMeasure().Count > 0)
             {
-                bool responseTcpDownloadMeasure;
-
-                PingHost Config = new PingHost(ServiceListController.GetTcpDownloadMeasure()[0].HostName, false);
-                responseTcpDownloadMeasure = Config.GetTestResult();
-
-                return responseTcpDownloadMeasure;
+                return new PingHost(ServiceListController.GetTcpDownloadMeasure()[0].HostName, false).GetTestResult();
             }
             return false;
         }
@@ -111,12 +81,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Services.ServiceList
         {
             if (ServiceListController.GetTWAMP().Count > 0)
             {
-                bool responseTWAMP;
-
-                PingHost Config = new PingHost(ServiceListController.GetTWAMP()[0].HostName, false);
-                responseTWAMP = Config.GetTestResult();
-
-                return responseTWAMP;
+                return new PingHost(ServiceListController.GetTWAMP()[0].HostName, false).GetTestResult();
             }
             return false;
         }

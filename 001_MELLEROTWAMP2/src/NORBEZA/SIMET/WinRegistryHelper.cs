@@ -78,7 +78,7 @@ namespace NORBEZA
 
                     if (RegPathKey.GetValue("PATH") != null)
                     {
-                        Path = (String)RegPathKey.GetValue("PATH").ToString();
+                        Path = RegPathKey.GetValue("PATH").ToString();
                     }
 
                     if (RegPathKey.GetValue("ADDRESS_CITY") != null)

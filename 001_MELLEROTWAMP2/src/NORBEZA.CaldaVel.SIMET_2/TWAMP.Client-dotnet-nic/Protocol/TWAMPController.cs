@@ -50,8 +50,6 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
         
         private static void ProcessReceiveAsync(IAsyncResult result)
         {
-            TimestampHelper timestampHelper = new TimestampHelper();
-
             StateObject state = (StateObject)result.AsyncState;
             UInt64 receiveTimestampInTicks = 0;
             Int32 received = 0;
@@ -103,8 +101,8 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             Params.ConnectionTimeout = 15;
             Params.PacketsCount = 20;
             Params.ReportMode = TWAMPReportMode.rmGoogle;
-            Params.PacketIntervalUs = (UInt64)500 * 1000;
-            Params.PacketTimeoutUs = (UInt32)10 * 1000 * 1000;
+            Params.PacketIntervalUs = 500 * 1000;
+            Params.PacketTimeoutUs = 10 * 1000 * 1000;
             Params.Familly = ipvn;
           
             Response = new TWAMPResponse();
@@ -125,7 +123,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             
             IPAddress[] ips = Dns.GetHostAddresses(Params.Host);
 
-            IPAddress ip = IPAddress.Parse("0.0.0.0");
+            IPAddress ip = IPAddress.Any;
             if (Params.Familly == 4)
             {
                 m_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -172,7 +170,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
                 //Connection setup
                 TWAMPConnectionSetup clientSetup = new TWAMPConnectionSetup(serverGreeting);
-                clientSetup.Mode = (serverGreeting.Mode);
+                clientSetup.Mode = serverGreeting.Mode;
                 m_Socket.Send(clientSetup.ToByteArray());
 
                 //Server start

@@ -83,10 +83,6 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
             Mode[Mode.Length - 1] = 0x01;
 
-            for (Int32 i = 0; i < Key.Length; ++i)
-            {
-            }
-
             for (Int32 i = 0; i < Token.Length; ++i)
             {
                 Token[i] = 0x00;
