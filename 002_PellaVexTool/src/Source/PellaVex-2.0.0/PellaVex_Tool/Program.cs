@@ -207,8 +207,7 @@ namespace PellaVex
                     Console.ForegroundColor = ConsoleColor.White;
 
                     Console.ForegroundColor = ConsoleColor.Yellow;
-                    SIMET2ServiceList serviceList = null;
-                    serviceList = new SIMET2ServiceList(0);
+                    SIMET2ServiceList serviceList = new SIMET2ServiceList(0);
                     try
                     {
                         //NOTE: If the registration in ServiceList still DISABLED, there will be not a "AgentRegistry" role in reponse array..
@@ -762,7 +761,7 @@ namespace PellaVex
                 }
 
                 var ipVersionTested = (iPHostEntry.AddressList[0].AddressFamily == AddressFamily.InterNetworkV6) ? 6 : 4;
-                PortScanner ps = new PortScanner(IPAddress.Parse(iPHostEntry.AddressList[0].ToString()), tcpPorts, (ipVersionTested == 6) ? true : false, errors);
+                PortScanner ps = new PortScanner(iPHostEntry.AddressList[0], tcpPorts, ipVersionTested == 6, errors);
                 ps.PortScan();
                 if (ps.GetSucceed())
                 {
@@ -770,7 +769,7 @@ namespace PellaVex
                     {
                         if(ipAddress.AddressFamily != iPHostEntry.AddressList[0].AddressFamily)
                         {
-                            ps.SetPortScanner(IPAddress.Parse(ipAddress.ToString()), tcpPorts, (ipAddress.AddressFamily == AddressFamily.InterNetworkV6) ? true : false, errors);
+                            ps.SetPortScanner(ipAddress, tcpPorts, ipAddress.AddressFamily == AddressFamily.InterNetworkV6, errors);
                             ps.PortScan();
                             if (ps.GetSucceed())
                             {
