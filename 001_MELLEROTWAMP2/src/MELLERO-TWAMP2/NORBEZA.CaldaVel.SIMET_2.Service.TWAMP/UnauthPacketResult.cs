@@ -11,7 +11,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
         public ushort MBZ1; //Must be zero: This field cannot include meaningful data in STAMP-Test packets -> 2 bytes
         public ulong RecvTime; // 8 bytes
 
-        public ulong SenderSeqNumber; // 8 bytes
+        public ulong SenderSeqNumber; // 4 bytes
         public ulong SenderTime; // 8 bytes
         public ushort SenderErrorEstimate; //2 bytes;
         public ushort MBZ2; //MBZ2 2 bytes
@@ -94,19 +94,19 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             Array.Reverse(senderErrorEstimate);
 
             this.SeqNumber = BitConverter.ToUInt32(seqNumber, 0);
-            this.Time = TimestampToMicroSeconds(timestamp);
+            this.Time = TimestampToNanoseconds(timestamp);
             this.ErrorEstimate = BitConverter.ToUInt16(errorEstimate, 0);
             this.MBZ1 = BitConverter.ToUInt16(mbz1, 0);
-            this.RecvTime = TimestampToMicroSeconds(receiveTimestamp);
+            this.RecvTime = TimestampToNanoseconds(receiveTimestamp);
             this.SenderSeqNumber = BitConverter.ToUInt32(senderSequenceNumber, 0);
-            this.SenderTime = TimestampToMicroSeconds(senderTimestamp);
+            this.SenderTime = TimestampToNanoseconds(senderTimestamp);
             this.SenderErrorEstimate = BitConverter.ToUInt16(senderErrorEstimate, 0);
             this.MBZ2 = BitConverter.ToUInt16(mbz2, 0);
             this.SenderTTL = senderTtl;
             this.Padding = padding;
         }
 
-        public UInt64 TimestampToMicroSeconds(byte[] timestamp)
+        public UInt64 TimestampToNanoseconds(byte[] timestamp)
         {
             byte[] firstIntPart = new byte[4];
             byte[] secondIntPart = new byte[4];

@@ -63,9 +63,9 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
         {
             ulong nowInSeconds   = nowInMilliseconds / 1000;
 
-            ulong nowInMicrossec = nowInMilliseconds - (nowInSeconds * 1000);
+            ulong nowMillis = nowInMilliseconds - (nowInSeconds * 1000);
 
-            ulong elapsedMcrossecs = ((ulong)elapsedTicks / 10);
+            ulong elapsedMicrosecs = ((ulong)elapsedTicks / 10);
 
             ulong elapsedMillisecs   = (ulong)elapsedTicks / 10000;
 
@@ -73,13 +73,13 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
 
             ulong elapsedMillis  = elapsedMillisecs - (elapsedSecs * 1000);
 
-            ulong remainderMicroseconds = (elapsedMcrossecs - (elapsedMillisecs * 1000));
+            ulong remainderMicroseconds = (elapsedMicrosecs - (elapsedMillisecs * 1000));
 
-            ulong TimestampMicroSecondsRecv = (nowInMicrossec + elapsedMillis);
+            ulong TimestampMillisecondsRecv = (nowMillis + elapsedMillis);
 
             uint TimestampSecondsRecv = (uint)(nowInSeconds + elapsedSecs);
 
-            uint TimestampNanoSecondsRecv = (uint)(remainderMicroseconds * 1000 + TimestampMicroSecondsRecv* 1000 * 1000);
+            uint TimestampNanoSecondsRecv = (uint)(remainderMicroseconds * 1000 + TimestampMillisecondsRecv* 1000 * 1000);
 
             uint remainderNanoToInsert = TimestampNanoSecondsRecv / 1000 / 1000 / 1000; //Nanoseconds to seconds
 

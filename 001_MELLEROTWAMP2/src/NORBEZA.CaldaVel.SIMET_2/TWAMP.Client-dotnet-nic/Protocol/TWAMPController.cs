@@ -28,15 +28,15 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             public Stopwatch MonotonicClockStopwatcher; 
             public List<Byte[]> ReceivePackageList;
             public List<UInt64> ReceiveTimestampsListState;
-            public Byte[] ReceiveBufferList;
-            public StateObject(Socket ws, List<Byte[]> receivePackageList, List<UInt64> receiveTimestampsList, UInt64 nowInMilliseconds, Stopwatch monotonicClockStopwatcher, Byte[] receiveBufferList)
+            public Byte[] ReceiveBuffer;
+            public StateObject(Socket ws, List<Byte[]> receivePackageList, List<UInt64> receiveTimestampsList, UInt64 nowInMilliseconds, Stopwatch monotonicClockStopwatcher, Byte[] receiveBuffer)
             {
                 this.WorkSocket = ws;
                 this.NowInMilliseconds = nowInMilliseconds;
                 this.ReceivePackageList = receivePackageList;
                 this.ReceiveTimestampsListState = receiveTimestampsList;
                 this.MonotonicClockStopwatcher = monotonicClockStopwatcher;
-                this.ReceiveBufferList = receiveBufferList;
+                this.ReceiveBuffer = receiveBuffer;
             } //constructor
         } //StateObject
 
@@ -51,7 +51,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
         private static void ProcessReceiveAsync(IAsyncResult result)
         {
             StateObject state = (StateObject)result.AsyncState;
-            UInt64 receiveTimestampInTicks = 0;
+            UInt64 receiveTimestampNs = 0;
             Int32 received = 0;
             try
             {
@@ -64,16 +64,16 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
             {
                 UInt64 localNow = state.NowInMilliseconds * 1000 * 1000;
                 TimeSpan currentReceiveTime = state.MonotonicClockStopwatcher.Elapsed;
-                receiveTimestampInTicks = localNow + (UInt64)(currentReceiveTime.Ticks * 100);
+                receiveTimestampNs = localNow + (UInt64)(currentReceiveTime.Ticks * 100);
 
                 lock (ReceiveTimestampsList)
                 {
-                    ReceiveTimestampsList.Add(receiveTimestampInTicks);
+                    ReceiveTimestampsList.Add(receiveTimestampNs);
                 }
 
                 lock (TwampPackageList)
                 {
-                    TwampPackageList.Add(state.ReceiveBufferList);
+                    TwampPackageList.Add(state.ReceiveBuffer);
                 }
             }
         }
@@ -212,7 +212,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
                 //Start-Ack response
                 m_Socket.Receive(receiveBuffer);
 
-                IPAddress targetHostIPv6meAddr = null;
+                IPAddress targetHostAddr = null;
                 String resolveName = Params.Host;
 
 
@@ -223,21 +223,21 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
                     {
                         if (ipAddress.AddressFamily == AddressFamily.InterNetwork && Params.Familly == 4)
                         {
-                            targetHostIPv6meAddr = ipAddress;
+                            targetHostAddr = ipAddress;
                             break;
                         }
                         else if (ipAddress.AddressFamily == AddressFamily.InterNetworkV6 && Params.Familly == 6)
                         {
-                            targetHostIPv6meAddr = ipAddress;
+                            targetHostAddr = ipAddress;
                             break;
                         }
                     }
                 }
                 catch { }
 
-                if (targetHostIPv6meAddr == null)
+                if (targetHostAddr == null)
                 {
-                    targetHostIPv6meAddr = IPAddress.Parse(resolveName);
+                    targetHostAddr = IPAddress.Parse(resolveName);
                 }
                 
                 {
@@ -264,7 +264,7 @@ namespace NORBEZA.CaldaVel.SIMET_2.Service.TWAMP
                     PeerUDPPorts.Add(testPeerPort);
 
                     //UDP Socket conection
-                    m_testSocket.Connect(new IPEndPoint(targetHostIPv6meAddr, testPeerPort));
+                    m_testSocket.Connect(new IPEndPoint(targetHostAddr, testPeerPort));
                     {
                         //Kludges
                         String[] localStringIP = null;
