@@ -359,7 +359,7 @@ namespace PellaVex
 
                     Console.ForegroundColor = ConsoleColor.White;
                     Console.WriteLine("-----------------------------");
-                    var aux = serviceList.serviceListDiagnosis.ServiceListController.GetTWAMP()[0];
+                    var twampService = serviceList.serviceListDiagnosis.ServiceListController.GetTWAMP()[0];
                     bool IP4_TCP_Port = false;
                     bool IP6_TCP_Port = false;
                     SIMET2TWAMP twampClient = null;
@@ -368,7 +368,7 @@ namespace PellaVex
                         Console.ForegroundColor = ConsoleColor.Yellow;
                         Console.WriteLine("Porta(s) TCP e UDP do TWAMP: ");
                         // Test TCPv4 Control by NIC
-                        twampClient = new SIMET2TWAMP(aux, 4);
+                        twampClient = new SIMET2TWAMP(twampService, 4);
                         
                         IP4_TCP_Port = true;
                     }
@@ -379,14 +379,14 @@ namespace PellaVex
                     try
                     {
                         // Test TCPv6 Control by NIC
-                        new SIMET2TWAMP(aux, 6);
+                        new SIMET2TWAMP(twampService, 6);
                         IP6_TCP_Port = true;
                     }
                     catch
                     {
                         IP6_TCP_Port = false;
                     }
-                    foreach (int port in aux.Ports)
+                    foreach (int port in twampService.Ports)
                     {
                         if (IP4_TCP_Port)
                         {
